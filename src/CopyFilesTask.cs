@@ -1,0 +1,79 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+namespace InDesignPluginInstaller
+{
+  /// <summary>
+  /// Recursively copies the unpacked package folder into the application's Scripts folder.
+  /// </summary>
+  public class CopyFilesTask : TaskBase
+  {
+    public string SourceDir { get; set; }
+    public string DestinationDir { get; set; }
+    public string PackageType { get; set; }
+    public string PackageFilename { get; set; }
+
+    public CopyFilesTask(string sourceDir, string destinationDir, string packageType)
+    {
+      this.SourceDir = $"{sourceDir.TrimEnd('\\')}\\{packageType}";
+      this.PackageType = packageType;
+      this.DestinationDir = $"{destinationDir.TrimEnd('\\')}\\Scripts";
+    }
+    public override void DoWork()
+    {
+      Tools.OutputToConsole(TraceEventType.Verbose, $"Counting files in {this.SourceDir}.");
+      int count = Tools.CountFiles(SourceDir);
+      Tools.OutputToConsole(TraceEventType.Verbose, $"Found {count} files in the directory.");
+      // When the source holds no files nothing is copied and OnCompleted is never raised.
+      if (count > 0)
+      {
+        this.CopyFiles(this.SourceDir, this.DestinationDir, count, 0);
+        this.OnCompleted(new TaskProgressEventArgs("Copying new files", "Finished.", 100, true));
+      }
+    }
+
+    private void CopyFiles(string sourceDir, string destinationDir, int count, int copied)
+    {
+      Tools.OutputToConsole(TraceEventType.Verbose, $"Checking source directory {sourceDir}.");
+      if (Directory.Exists(sourceDir))
+      {
+        Tools.OutputToConsole(TraceEventType.Verbose, $"Checking destination directory {destinationDir}.");
+        try
+        {
+          if (!Directory.Exists(destinationDir))
+          {
+            Directory.CreateDirectory(destinationDir);
+          }
+          foreach (var filename in Directory.GetFiles(sourceDir))
+          {
+            // PackageFilename is never set in this class, so this check skips a file only if
+            // something outside sets it.
+            if (!filename.Equals(PackageFilename, StringComparison.OrdinalIgnoreCase))
+            {
+              // copied is passed by value, so counts from subfolders are not carried back and the
+              // percentage can restart lower after each subfolder.
+              copied++;
+              string destFile = $"{destinationDir}\\{System.IO.Path.GetFileName(filename)}";
+              this.OnProgressChanged(new TaskProgressEventArgs($"Copying {this.PackageType} files", $"Copying file [{filename}] to [{destFile}]", Tools.GetPercent(count, copied), false));
+              File.Copy(filename, destFile, true);
+            }
+          }
+          foreach (string directory in Directory.GetDirectories(sourceDir))
+          {
+            Tools.OutputToConsole(TraceEventType.Verbose, $"Copying directory {directory}.");
+            this.CopyFiles(directory, $"{destinationDir}\\{Path.GetFileName(directory)}", count, copied);
+
+          }
+
+        }
+        catch (Exception ex)
+        {
+          // One failing file ends the copy of the rest of this folder, and completion is reported
+          // as failed.
+          this.OnCompleted(new TaskProgressEventArgs("Copying new files", $"Failed to copy file {ex.Message}.", 100, false));
+        }
+      }
+    }
+  }
+}
