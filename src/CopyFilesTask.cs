@@ -28,8 +28,17 @@ namespace InDesignPluginInstaller
       // When the source holds no files nothing is copied and OnCompleted is never raised.
       if (count > 0)
       {
-        this.CopyFiles(this.SourceDir, this.DestinationDir, count, 0);
-        this.OnCompleted(new TaskProgressEventArgs("Copying new files", "Finished.", 100, true));
+        try
+        {
+          this.CopyFiles(this.SourceDir, this.DestinationDir, count, 0);
+          this.OnCompleted(new TaskProgressEventArgs("Copying new files", "Finished.", 100, true));
+        }
+        catch (Exception ex)
+        {
+          // One failing file ends the whole copy, subfolders included, and completion is reported
+          // once, as failed.
+          this.OnCompleted(new TaskProgressEventArgs("Copying new files", $"Failed to copy file {ex.Message}.", 100, false));
+        }
       }
     }
 
@@ -39,39 +48,29 @@ namespace InDesignPluginInstaller
       if (Directory.Exists(sourceDir))
       {
         Tools.OutputToConsole(TraceEventType.Verbose, $"Checking destination directory {destinationDir}.");
-        try
+        if (!Directory.Exists(destinationDir))
         {
-          if (!Directory.Exists(destinationDir))
-          {
-            Directory.CreateDirectory(destinationDir);
-          }
-          foreach (var filename in Directory.GetFiles(sourceDir))
-          {
-            // PackageFilename is never set in this class, so this check skips a file only if
-            // something outside sets it.
-            if (!filename.Equals(PackageFilename, StringComparison.OrdinalIgnoreCase))
-            {
-              // copied is passed by value, so counts from subfolders are not carried back and the
-              // percentage can restart lower after each subfolder.
-              copied++;
-              string destFile = $"{destinationDir}\\{System.IO.Path.GetFileName(filename)}";
-              this.OnProgressChanged(new TaskProgressEventArgs($"Copying {this.PackageType} files", $"Copying file [{filename}] to [{destFile}]", Tools.GetPercent(count, copied), false));
-              File.Copy(filename, destFile, true);
-            }
-          }
-          foreach (string directory in Directory.GetDirectories(sourceDir))
-          {
-            Tools.OutputToConsole(TraceEventType.Verbose, $"Copying directory {directory}.");
-            this.CopyFiles(directory, $"{destinationDir}\\{Path.GetFileName(directory)}", count, copied);
-
-          }
-
+          Directory.CreateDirectory(destinationDir);
         }
-        catch (Exception ex)
+        foreach (var filename in Directory.GetFiles(sourceDir))
         {
-          // One failing file ends the copy of the rest of this folder, and completion is reported
-          // as failed.
-          this.OnCompleted(new TaskProgressEventArgs("Copying new files", $"Failed to copy file {ex.Message}.", 100, false));
+          // PackageFilename is never set in this class, so this check skips a file only if
+          // something outside sets it.
+          if (!filename.Equals(PackageFilename, StringComparison.OrdinalIgnoreCase))
+          {
+            // copied is passed by value, so counts from subfolders are not carried back and the
+            // percentage can restart lower after each subfolder.
+            copied++;
+            string destFile = $"{destinationDir}\\{System.IO.Path.GetFileName(filename)}";
+            this.OnProgressChanged(new TaskProgressEventArgs($"Copying {this.PackageType} files", $"Copying file [{filename}] to [{destFile}]", Tools.GetPercent(count, copied), false));
+            File.Copy(filename, destFile, true);
+          }
+        }
+        foreach (string directory in Directory.GetDirectories(sourceDir))
+        {
+          Tools.OutputToConsole(TraceEventType.Verbose, $"Copying directory {directory}.");
+          this.CopyFiles(directory, $"{destinationDir}\\{Path.GetFileName(directory)}", count, copied);
+
         }
       }
     }

@@ -21,9 +21,11 @@ namespace InDesignPluginInstaller
       this._zalvatiaScriptPanelPath = $@"{adobeInstallDir}\Scripts\Scripts Panel\ZALVATIA";
       this._zalvatiaStartupScriptsPath = $@"{adobeInstallDir}\Scripts\Startup Scripts\ZALVATIA";
       this.ProductCode = productCode;
+    }
 
-      // OnCompleted here fires from the constructor, so only handlers already attached can see it;
-      // DoWork still runs the full cleanup afterwards.
+    public override void DoWork()
+    {
+      // Checked here, once the caller's handlers are attached; a refused code removes nothing.
       if (string.IsNullOrEmpty(this.ProductCode))
       {
         this.OnCompleted(new TaskProgressEventArgs("Uninstalling ZALVATIA SmartCanvas Plugin for Adobe InDesign", "No productcode provided", 100, false));
@@ -36,10 +38,7 @@ namespace InDesignPluginInstaller
         this.OnCompleted(new TaskProgressEventArgs("Uninstalling ZALVATIA SmartCanvas Plugin for Adobe InDesign", "Unknown productcode", 100, false));
         return;
       }
-    }
 
-    public override void DoWork()
-    {
       //// Delete old plugin paths
       if (Directory.Exists(_zalvatiaScriptPanelPath))
       {

@@ -59,9 +59,9 @@ namespace InDesignPluginInstaller
 
         private void ProgressForm_Shown(object sender, EventArgs e)
         {
-            // A non-empty ProductCodeToDelete, taken from the /delete switch written in the
-            // uninstall string, selects removal. Otherwise the install chain runs.
-            if (!String.IsNullOrEmpty(Info.ProductCodeToDelete))
+            // A ProductCodeToDelete, taken from the /delete switch written in the uninstall
+            // string, selects removal, even an empty one. Otherwise the install chain runs.
+            if (Info.ProductCodeToDelete != null)
             {
                 DeleteProduct();
             }
@@ -288,9 +288,8 @@ namespace InDesignPluginInstaller
             var factory = new TaskFactory();
             factory.StartNew(() =>
             {
-                // For removal, Tools.AdobeInDesignInstallPath is read without running the path
-                // search first, so it holds whatever value it had before.
-                var task = new DeleteProductTask(Info.ProductCodeToDelete, Tools.AdobeInDesignInstallPath);
+                // For removal, InDesign's folder is looked up as the install's path search does.
+                var task = new DeleteProductTask(Info.ProductCodeToDelete, new FindAdobeInDesignPathTask().GetInstallationDirectory());
                 task.ProgressChanged += ProgressChanged;
                 task.Complete += DeleteProduct_Complete;
                 task.DoWork();
