@@ -21,6 +21,16 @@ namespace InDesignPluginInstaller
     [STAThread]
     public static void Main(string[] args)
     {
+      Application.EnableVisualStyles();
+      Application.SetCompatibleTextRenderingDefault(false);
+      Application.Run(new ProgressForm(CreateInstallInfo(args)));
+    }
+
+    /// <summary>
+    /// The settings of one run: where the payload is unpacked and which product code /delete names.
+    /// </summary>
+    public static InstallInfo CreateInstallInfo(string[] args)
+    {
       var info = new InstallInfo();
       info.PackageTempPath = Path.Combine(Path.GetTempPath(), "InDesignPluginInstaller");
       // Spelled as Directory.GetFiles returns it, so that CopyFilesTask leaves the zip behind.
@@ -32,10 +42,7 @@ namespace InDesignPluginInstaller
           info.ProductCodeToDelete = arg.Substring(DeleteSwitch.Length);
         }
       }
-
-      Application.EnableVisualStyles();
-      Application.SetCompatibleTextRenderingDefault(false);
-      Application.Run(new ProgressForm(info));
+      return info;
     }
   }
 }
