@@ -30,7 +30,8 @@ namespace InDesignPluginInstaller
       {
         try
         {
-          this.CopyFiles(this.SourceDir, this.DestinationDir, count, 0);
+          int copied = 0;
+          this.CopyFiles(this.SourceDir, this.DestinationDir, count, ref copied);
           this.OnCompleted(new TaskProgressEventArgs("Copying new files", "Finished.", 100, true));
         }
         catch (Exception ex)
@@ -42,7 +43,7 @@ namespace InDesignPluginInstaller
       }
     }
 
-    private void CopyFiles(string sourceDir, string destinationDir, int count, int copied)
+    private void CopyFiles(string sourceDir, string destinationDir, int count, ref int copied)
     {
       Tools.OutputToConsole(TraceEventType.Verbose, $"Checking source directory {sourceDir}.");
       if (Directory.Exists(sourceDir))
@@ -58,8 +59,7 @@ namespace InDesignPluginInstaller
           // something outside sets it.
           if (!filename.Equals(PackageFilename, StringComparison.OrdinalIgnoreCase))
           {
-            // copied is passed by value, so counts from subfolders are not carried back and the
-            // percentage can restart lower after each subfolder.
+            // copied is passed by reference, so the count goes on across subfolders.
             copied++;
             string destFile = $"{destinationDir}\\{System.IO.Path.GetFileName(filename)}";
             this.OnProgressChanged(new TaskProgressEventArgs($"Copying {this.PackageType} files", $"Copying file [{filename}] to [{destFile}]", Tools.GetPercent(count, copied), false));
@@ -69,7 +69,7 @@ namespace InDesignPluginInstaller
         foreach (string directory in Directory.GetDirectories(sourceDir))
         {
           Tools.OutputToConsole(TraceEventType.Verbose, $"Copying directory {directory}.");
-          this.CopyFiles(directory, $"{destinationDir}\\{Path.GetFileName(directory)}", count, copied);
+          this.CopyFiles(directory, $"{destinationDir}\\{Path.GetFileName(directory)}", count, ref copied);
 
         }
       }

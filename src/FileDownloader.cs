@@ -115,6 +115,7 @@ namespace InDesignPluginInstaller
       catch (Exception ex)
       {
         Tools.OutputToConsole(TraceEventType.Critical, $"Failed to create file stream [{ex.Message}].");
+        res.Close();
         // Called without a null check, so this throws if no handler is attached.
         DownloadCompleted($@"Download was interrupted at {totalRead} %.", DownloadStateE.Canceled);
         throw;
@@ -142,23 +143,26 @@ namespace InDesignPluginInstaller
           {
             try
             {
-              // A failed write is only logged; the loop goes on and the file is left with a gap.
               fileStreamExisting.Write(downBuffer, 0, bytesRead);
             }
             catch 
             {
               Tools.OutputToConsole(TraceEventType.Warning, $"Failed to write buffer [{DestinationPath}].");
+              // The file ends before this chunk, so the download stops and is reported as
+              // interrupted at the share that was written.
+              totalRead = (bytesDownloaded - bytesRead) * 100 / fileLength;
+              break;
             }
             // Calculates download speed
             progressStep++;
             if (progressStep >= 5)
             {
-              long timeSpan = sw.ElapsedMilliseconds / 1000;
+              long timeSpan = sw.ElapsedMilliseconds;
               if (timeSpan <= 0)
                 timeSpan = 1;
-              // Speed is one chunk divided by whole seconds over five chunks, e.g. 40960 / 2 =
-              // 20480 bytes/sec.
-              currentSpeed = ChunkSize / timeSpan;
+              // Speed is five chunks divided by their time, e.g. 5 * 40960 bytes in 2000 ms =
+              // 102400 bytes/sec.
+              currentSpeed = ChunkSize * progressStep * 1000.0 / timeSpan;
 
               sw.Reset();
               progressStep = 0;
@@ -184,10 +188,8 @@ namespace InDesignPluginInstaller
           {
             Tools.OutputToConsole(TraceEventType.Warning, "Received 0 bytes on stream.");
 
-            // A zero-byte read before 100% does not end the loop; it keeps reading from the same
-            // stream.
-            if (totalRead >= 100)
-              break;
+            // The stream has ended; short of 100% the download is reported as interrupted below.
+            break;
           }
         }
         catch (Exception ex)
@@ -199,13 +201,13 @@ namespace InDesignPluginInstaller
             Tools.OutputToConsole(TraceEventType.Warning, $"Download was disconnected [{ex.Message}]. trying to resume...");
 
             req = (HttpWebRequest)HttpWebRequest.Create(Url);
-            // Resumes from the byte count already received, which also counts chunks whose write
-            // failed.
+            // Resumes from the byte count already received.
             req.AddRange(bytesDownloaded);
 
             if (totalRead >= 100)
               break;
 
+            res.Close();
             res = (HttpWebResponse)req.GetResponse();
           }
           else
@@ -234,14 +236,14 @@ namespace InDesignPluginInstaller
 
           }
         }
-        // After a cancel, the interrupted and completed events are raised too, since none of these
-        // blocks returns.
         DownloadCompleted($"Download canceled by user", DownloadStateE.Canceled);
+        return;
       }
 
       if (totalRead < 100)
       {
         DownloadCompleted($"Download was interrupted at {totalRead} %.", DownloadStateE.Canceled);
+        return;
       }
 
       // Fire Download completed event              

@@ -84,7 +84,7 @@ namespace InDesignPluginInstaller
         return FindAdobeInDesignPathTask.SUBKEYNOTFOUND;
       }
       // Opened read-only, so the lookup needs no write access to HKLM.
-      RegistryKey defaultIcon = Registry.LocalMachine.OpenSubKey(key, RegistryKeyPermissionCheck.ReadSubTree, RegistryRights.ExecuteKey);
+      using RegistryKey defaultIcon = Registry.LocalMachine.OpenSubKey(key, RegistryKeyPermissionCheck.ReadSubTree, RegistryRights.ExecuteKey);
       if (defaultIcon != null)
       {
         string[] valueNames = defaultIcon.GetValueNames();

@@ -37,8 +37,8 @@ namespace InDesignPluginInstaller
 
             OnProgressChanged(new TaskProgressEventArgs("Updating product details", $"Updating Version information for product code[{Program.ProductCode}].", 20, false));
 
-            // For other package types key stays empty, so the OpenSubKey below opens HKLM itself
-            // rather than an uninstall entry.
+            // For other package types key stays empty, and the early version write below is
+            // skipped.
             if (Info.PackageType == InstallInfo.PackageTypeE.ZalvatiaSmartCanvasScripts) {
                 key = $@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{Program.ProductCode}";
             }
@@ -48,9 +48,9 @@ namespace InDesignPluginInstaller
             {
                 // An empty AppVersion skips the early version write. The full rewrite in
                 // PersistProductInRegistry still runs afterwards.
-                if (!String.IsNullOrEmpty(Program.AppVersion))
+                if (!String.IsNullOrEmpty(Program.AppVersion) && !String.IsNullOrEmpty(key))
                 {
-                    var registryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(key, true);
+                    using var registryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(key, true);
                     // OpenSubKey returns null when the uninstall key does not exist yet, such as
                     // on a first install. The version is then written only by
                     // PersistProductInRegistry.
@@ -92,7 +92,7 @@ namespace InDesignPluginInstaller
 
             if (info.PackageType == InstallInfo.PackageTypeE.ZalvatiaSmartCanvasScripts)
             {
-                var installerKeyBase = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(@"Installer\Products\2B2BEB6F4F380154AACD822B8AAC77A6", true);
+                using var installerKeyBase = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(@"Installer\Products\2B2BEB6F4F380154AACD822B8AAC77A6", true);
 
                 if (installerKeyBase != null)
                 {
@@ -109,7 +109,7 @@ namespace InDesignPluginInstaller
                     }
                 }
                 
-                var installerKey = Microsoft.Win32.Registry.LocalMachine.CreateSubKey($@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{Program.ProductCode}");
+                using var installerKey = Microsoft.Win32.Registry.LocalMachine.CreateSubKey($@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{Program.ProductCode}");
                 
 
                 installerKey.SetValue("DisplayName", "ZALVATIA SmartCanvas Plugin for Adobe InDesign", Microsoft.Win32.RegistryValueKind.String);
@@ -155,7 +155,7 @@ namespace InDesignPluginInstaller
         {
             // The key is opened read-only. A missing key yields null, and the method then returns
             // "".
-            var getVersion = Microsoft.Win32.Registry.LocalMachine
+            using var getVersion = Microsoft.Win32.Registry.LocalMachine
                 .OpenSubKey(key, Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.ExecuteKey);
             try
             {

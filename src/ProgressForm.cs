@@ -114,12 +114,12 @@ namespace InDesignPluginInstaller
         {
             TaskProgressEventArgs ex = (TaskProgressEventArgs)e;
 
-            // Unlike the later steps, a failed search does not stop the chain. TargetDir is still
-            // taken from Tools.AdobeInDesignInstallPath, which may be empty.
+            // A failed search stops the chain, as no folder was found to take TargetDir from.
             if (!ex.Successful)
             {
                 Tools.OutputToConsole(TraceEventType.Warning, ex.Message);
                 UpdateProgress(ex.Headline, ex.Message, 100);
+                return;
             }
 
             // TargetDir must be set before later steps build their paths from it, including

@@ -57,6 +57,11 @@ namespace InDesignPluginInstaller.Tests
       Assert.Equal(Program.AppVersion, details.GetVersion(Program.ProductCode, "DisplayVersion", ""));
       Assert.EndsWith("/delete:{F6BEB2B2-83F4-4510-AADC-28B2A8CA776A}", details.GetRegKeyValue(UninstallKey, "UninstallString"));
       Assert.Equal("Installation", Tools.InstallationOrUpdate);
+
+      // Another package type leaves the registry alone, HKLM's root included.
+      info.PackageType = InstallInfo.PackageTypeE.Unknown;
+      Assert.True(Single(new PatchProductDetailsTask(info)).Successful);
+      Assert.Null(Registry.LocalMachine.GetValue("DisplayVersion"));
     }
 
     [Fact]
@@ -135,11 +140,8 @@ namespace InDesignPluginInstaller.Tests
     public void PackageDownloadFetchesThePackageServedOverHttp()
     {
       byte[] package = Enumerable.Range(0, 5000).Select(i => (byte)(i * 7)).ToArray();
-      var listener = new HttpListener();
-      string url = $"http://127.0.0.1:{FreePort()}/";
-      listener.Prefixes.Add(url);
-      listener.Start();
-      new Thread(() => Serve(listener, package)) { IsBackground = true }.Start();
+      HttpListener listener = Serve(package, package.Length);
+      string url = listener.Prefixes.Single();
       string tempDir = NewFolder();
       string packagePath = Path.Combine(tempDir, $"package-{Guid.NewGuid()}.zip");
       var task = new PackageDownloadTask(tempDir, packagePath, url + "package.zip", "ZalvatiaSmartCanvasScripts");
@@ -152,6 +154,23 @@ namespace InDesignPluginInstaller.Tests
       Assert.True(completed.Successful);
       Assert.True(progressReports > 0);
       Assert.Equal(package, File.ReadAllBytes(packagePath));
+    }
+
+    [Fact]
+    public void DownloadWhoseConnectionEndsEarlyEndsReportedOnceAsInterrupted()
+    {
+      HttpListener listener = Serve(new byte[5000], 8000);
+      var downloader = new FileDownloader(listener.Prefixes.Single() + "package.zip", Path.Combine(NewFolder(), "package.zip"));
+      var states = new List<FileDownloader.DownloadStateE>();
+      downloader.DownloadCompleted += (message, state) => states.Add(state);
+
+      var download = new Thread(downloader.Download) { IsBackground = true };
+      download.Start();
+      bool ended = download.Join(TimeSpan.FromSeconds(30));
+      listener.Stop();
+
+      Assert.True(ended, "The download never ended.");
+      Assert.Equal(FileDownloader.DownloadStateE.Canceled, Assert.Single(states));
     }
 
     /// <summary>
@@ -191,7 +210,20 @@ namespace InDesignPluginInstaller.Tests
       return Assert.Single(completed);
     }
 
-    private static void Serve(HttpListener listener, byte[] body)
+    /// <summary>
+    /// Serves body at every path on 127.0.0.1, announcing declaredLength; a body shorter than that
+    /// ends with the connection cut.
+    /// </summary>
+    private static HttpListener Serve(byte[] body, long declaredLength)
+    {
+      var listener = new HttpListener();
+      listener.Prefixes.Add($"http://127.0.0.1:{FreePort()}/");
+      listener.Start();
+      new Thread(() => Respond(listener, body, declaredLength)) { IsBackground = true }.Start();
+      return listener;
+    }
+
+    private static void Respond(HttpListener listener, byte[] body, long declaredLength)
     {
       while (listener.IsListening)
       {
@@ -204,12 +236,19 @@ namespace InDesignPluginInstaller.Tests
         {
           return;
         }
-        context.Response.ContentLength64 = body.Length;
+        context.Response.ContentLength64 = declaredLength;
         if (context.Request.HttpMethod != "HEAD")
         {
           context.Response.OutputStream.Write(body, 0, body.Length);
         }
-        context.Response.Close();
+        if (body.Length < declaredLength)
+        {
+          context.Response.Abort();
+        }
+        else
+        {
+          context.Response.Close();
+        }
       }
     }
 
