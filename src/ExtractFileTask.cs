@@ -44,15 +44,15 @@ namespace InDesignPluginInstaller
 
     private void ExtractDirectory(ZipArchive source, string destination)
     {
-      String root_directory = Directory.CreateDirectory(destination).FullName;
+      string rootDirectory = Directory.CreateDirectory(destination).FullName;
       int extracted = 0;
       foreach (ZipArchiveEntry file in source.Entries)
       {
         extracted++;
         // Resolving the full path and checking the prefix stops entries holding ".." from writing
         // outside the target folder.
-        string completeFileName = Path.GetFullPath(Path.Combine(root_directory, file.FullName));
-        if (!completeFileName.StartsWith(root_directory, StringComparison.OrdinalIgnoreCase))
+        string completeFileName = Path.GetFullPath(Path.Combine(rootDirectory, file.FullName));
+        if (!completeFileName.StartsWith(rootDirectory, StringComparison.OrdinalIgnoreCase))
           throw new IOException("File is extracting to outside of the folder specified.");
 
         this.OnProgressChanged(new TaskProgressEventArgs($"Extracting {this.PackageType} files", "Extracting " + file.FullName, Tools.GetPercent(source.Entries.Count, extracted), false));

@@ -63,9 +63,9 @@ namespace InDesignPluginInstaller
       {
         HttpWebRequest req = (HttpWebRequest)HttpWebRequest.Create(url);
         req.Method = "HEAD";
-        using (WebResponse cl = req.GetResponse())
+        using (WebResponse response = req.GetResponse())
         {
-          if (long.TryParse(cl.Headers.Get("Content-Length"), out size))
+          if (long.TryParse(response.Headers.Get("Content-Length"), out size))
           {
             return size;
           }
@@ -81,7 +81,7 @@ namespace InDesignPluginInstaller
 
     public void Download()
     {
-      FileStream fileStreamExisting;
+      FileStream fileStream;
       long progressStep = 0, fileLength = 0, totalRead = 0, bytesDownloaded = 0;
       var sw = new Stopwatch();
       double currentSpeed = 0;
@@ -109,7 +109,7 @@ namespace InDesignPluginInstaller
       {
         Tools.OutputToConsole(TraceEventType.Information, $"Downloading to: [{DestinationPath}].");
         // FileMode.Create truncates any existing file, so every download starts from byte 0.
-        fileStreamExisting = new FileStream(DestinationPath, FileMode.Create);
+        fileStream = new FileStream(DestinationPath, FileMode.Create);
 
       }
       catch (Exception ex)
@@ -143,7 +143,7 @@ namespace InDesignPluginInstaller
           {
             try
             {
-              fileStreamExisting.Write(downBuffer, 0, bytesRead);
+              fileStream.Write(downBuffer, 0, bytesRead);
             }
             catch 
             {
@@ -220,7 +220,7 @@ namespace InDesignPluginInstaller
 
       // Clear all and close the file properly
       res.GetResponseStream().Close();
-      fileStreamExisting.Close();
+      fileStream.Close();
 
       if (CancellationPending)
       {

@@ -84,17 +84,17 @@ namespace InDesignPluginInstaller
         return FindAdobeInDesignPathTask.SUBKEYNOTFOUND;
       }
       // Opened read-only, so the lookup needs no write access to HKLM.
-      using RegistryKey defaultIcon = Registry.LocalMachine.OpenSubKey(key, RegistryKeyPermissionCheck.ReadSubTree, RegistryRights.ExecuteKey);
-      if (defaultIcon != null)
+      using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(key, RegistryKeyPermissionCheck.ReadSubTree, RegistryRights.ExecuteKey);
+      if (registryKey != null)
       {
-        string[] valueNames = defaultIcon.GetValueNames();
+        string[] valueNames = registryKey.GetValueNames();
         foreach (string curValueName in valueNames)
         {
           // Value names are matched case-insensitively because registry names are not
           // case-sensitive.
           if (curValueName.Equals(valueName, StringComparison.InvariantCultureIgnoreCase))
           {
-            return defaultIcon.GetValue(curValueName).ToString();
+            return registryKey.GetValue(curValueName).ToString();
           }
         }
       }

@@ -12,7 +12,7 @@ namespace InDesignPluginInstaller
     public class PatchProductDetailsTask : TaskBase
     {
         private string _zalvatiaScriptPanelPath = "";
-        private string _zalvatiaStartupScritpsPath = "";
+        private string _zalvatiaStartupScriptsPath = "";
         private string _zalvatiaUpdatePath = "";
 
         public InstallInfo Info { get; set; }
@@ -23,7 +23,7 @@ namespace InDesignPluginInstaller
             // All three paths come from TargetDir with any trailing backslash trimmed, so a
             // TargetDir that ends in "\" does not produce a doubled separator.
             _zalvatiaScriptPanelPath = info.TargetDir.TrimEnd('\\') + @"\Scripts\Scripts Panel\ZALVATIA";
-            _zalvatiaStartupScritpsPath = info.TargetDir.TrimEnd('\\') + @"\Scripts\Startup Scripts\ZALVATIA";
+            _zalvatiaStartupScriptsPath = info.TargetDir.TrimEnd('\\') + @"\Scripts\Startup Scripts\ZALVATIA";
             // The updater folder sits inside the Scripts Panel folder. InstallLocation,
             // UninstallString and DisplayIcon all point here, so moving it means moving the copied
             // updater as well.
@@ -155,19 +155,19 @@ namespace InDesignPluginInstaller
         {
             // The key is opened read-only. A missing key yields null, and the method then returns
             // "".
-            using var getVersion = Microsoft.Win32.Registry.LocalMachine
+            using var registryKey = Microsoft.Win32.Registry.LocalMachine
                 .OpenSubKey(key, Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree, System.Security.AccessControl.RegistryRights.ExecuteKey);
             try
             {
-                if (getVersion != null)
+                if (registryKey != null)
                 {
-                    foreach (var valueKeyName in getVersion.GetValueNames())
+                    foreach (var valueKeyName in registryKey.GetValueNames())
                     {
                         // Names are compared case-sensitively, although registry value names are
                         // not. A value stored with different casing returns "".
                         if (valueKeyName.Equals(valueName))
                         {
-                            return Convert.ToString(getVersion.GetValue(valueKeyName));
+                            return Convert.ToString(registryKey.GetValue(valueKeyName));
                         }
                     }
                 }

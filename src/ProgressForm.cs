@@ -396,12 +396,12 @@ namespace InDesignPluginInstaller
                 // gives a paused-style bar under visual styles.
                 SendMessage(progressBar1.Handle, 1040, 3, 0);
             }));
-            this.MouseDown += this.AppFormBase_MouseDown;
-            this.MouseMove += this.AppFormBase_MouseMove;
-            this.MouseUp += this.AppFormBase_MouseUp;
+            this.MouseDown += this.ProgressForm_MouseDown;
+            this.MouseMove += this.ProgressForm_MouseMove;
+            this.MouseUp += this.ProgressForm_MouseUp;
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void btnCancel_Click(object sender, EventArgs e)
         {
             Environment.Exit(0);
         }
@@ -414,13 +414,13 @@ namespace InDesignPluginInstaller
         /// </summary>
         public Point downPoint = Point.Empty;
 
-        private void AppFormBase_MouseDown(object sender, MouseEventArgs e)
+        private void ProgressForm_MouseDown(object sender, MouseEventArgs e)
         {
             if (e.Button != MouseButtons.Left) return;
             downPoint = new Point(e.X, e.Y);
         }
 
-        private void AppFormBase_MouseMove(object sender, MouseEventArgs e)
+        private void ProgressForm_MouseMove(object sender, MouseEventArgs e)
         {
             if (downPoint == Point.Empty) return;
             // Example: the form is at (100,100), the mouse is pressed at (10,10) and moves to
@@ -432,7 +432,7 @@ namespace InDesignPluginInstaller
             this.Location = p;
         }
 
-        private void AppFormBase_MouseUp(object sender, MouseEventArgs e)
+        private void ProgressForm_MouseUp(object sender, MouseEventArgs e)
         {
             if (e.Button != MouseButtons.Left) return;
             downPoint = Point.Empty;
