@@ -57,7 +57,6 @@ namespace InDesignPluginInstaller
     /// </summary>
     public long GetFileSize(string url)
     {
-      long result = 0;
       long size = 0;
       try
       {
@@ -76,7 +75,7 @@ namespace InDesignPluginInstaller
         Tools.OutputToConsole(TraceEventType.Warning,$"GetFileSize not supported [{e.Message}].");
       }
 
-      return result;
+      return 0;
     }
 
     public void Download()
@@ -212,7 +211,7 @@ namespace InDesignPluginInstaller
           }
           else
           {
-            Tools.OutputToConsole(TraceEventType.Warning, $"Retried to resume downloading 10 times.");
+            Tools.OutputToConsole(TraceEventType.Warning, $"Retried to resume downloading {maxRetries} times.");
             break;
           }
         }

@@ -87,8 +87,7 @@ namespace InDesignPluginInstaller
       using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(key, RegistryKeyPermissionCheck.ReadSubTree, RegistryRights.ExecuteKey);
       if (registryKey != null)
       {
-        string[] valueNames = registryKey.GetValueNames();
-        foreach (string curValueName in valueNames)
+        foreach (string curValueName in registryKey.GetValueNames())
         {
           // Value names are matched case-insensitively because registry names are not
           // case-sensitive.

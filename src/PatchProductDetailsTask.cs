@@ -123,7 +123,7 @@ namespace InDesignPluginInstaller
                 // The uninstall command starts the copied updater with /delete:{product code}.
                 // ProgressForm_Shown reads that switch back as ProductCodeToDelete and takes the
                 // removal path.
-                installerKey.SetValue("UninstallString", $"\"{_zalvatiaUpdatePath}\\{Program.AppExecutableName}\" /delete:" + @"{F6BEB2B2-83F4-4510-AADC-28B2A8CA776A}", Microsoft.Win32.RegistryValueKind.ExpandString);
+                installerKey.SetValue("UninstallString", $"\"{_zalvatiaUpdatePath}\\{Program.AppExecutableName}\" /delete:{Program.ProductCode}", Microsoft.Win32.RegistryValueKind.ExpandString);
                 installerKey.SetValue("DisplayVersion", Program.AppVersion, Microsoft.Win32.RegistryValueKind.String);
                 // NoModify = 1 hides the Change option in the Windows programs list, leaving only
                 // uninstall.

@@ -425,11 +425,10 @@ namespace InDesignPluginInstaller
             if (downPoint == Point.Empty) return;
             // Example: the form is at (100,100), the mouse is pressed at (10,10) and moves to
             // (15,12). The form moves to (105,102), keeping the grab point under the cursor.
-            Point p = new Point(
+            this.Location = new Point(
                 this.Left + e.X - downPoint.X,
                 this.Top + e.Y - downPoint.Y
             );
-            this.Location = p;
         }
 
         private void ProgressForm_MouseUp(object sender, MouseEventArgs e)
