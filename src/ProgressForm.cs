@@ -406,7 +406,7 @@ namespace InDesignPluginInstaller
             Environment.Exit(0);
         }
 
-        #region Win 8 Loader
+        #region Dragging and minimizing the borderless form
 
         /// <summary>
         /// Point.Empty doubles as "not dragging". A press at client point (0,0) is therefore
